@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Runtime.InteropServices;
 using Common;
-using Common.Remoting;
+using static Common.Remoting;
 
 namespace TaxiTerminal
 {

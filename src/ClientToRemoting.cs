@@ -93,7 +93,7 @@ namespace TaxiTerminal
             Deferred defGlobal = new Deferred();
             defLocal.AddCallback(delegate
             {
-                order.status = status;
+                order.Status = status;
                 defGlobal.Fire();
             }, delegate(Exception exception)
             {

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Reflection;
 using Common;
-using Common.Remoting;
+using static Common.Remoting;
 using NLog;
 
 namespace TaxiTerminal
@@ -215,7 +215,7 @@ namespace TaxiTerminal
                 {
                     serviceProcess.Refresh();
 
-                    if ((serviceProcess.HasExited == true) || (serviceProcess.Responding == false))
+                    if ((serviceProcess.HasExited == true) || (serviceProcess.Responding == false && serviceProcess.MainWindowHandle != IntPtr.Zero))
                     {
                         if (serviceProcess.Responding == false)
                         {

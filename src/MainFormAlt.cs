@@ -98,7 +98,7 @@ namespace TaxiTerminal
 						}	
 						else
 						{	
-							if (serviceProcess.Responding == true)
+							if (serviceProcess.Responding == true || serviceProcess.MainWindowHandle == IntPtr.Zero)
 							{
 								processValueLabel.Text = "Работает";
 							}

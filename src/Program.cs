@@ -7,11 +7,11 @@ namespace TaxiTerminal
 	static class Program
 	{
 		[MTAThread]
-		static void Main()
+		static void Main(string[] args)
 		{
 			// Requests send their body at once instead of waiting for a 100-Continue reply.
 			ServicePointManager.Expect100Continue = false;
-			Application.Run(new MainForm());
+			Application.Run(args.Length > 0 ? (Form)new MainFormAlt() : new MainForm());
 			
 		}
 	}
