@@ -24,6 +24,7 @@ namespace StandIns
         {
             this.dataFile = dataFile;
             listener.Prefixes.Add("http://localhost:" + port + "/");
+            listener.Start();
         }
 
         /// <summary>
@@ -31,7 +32,6 @@ namespace StandIns
         /// </summary>
         public void Run()
         {
-            listener.Start();
             while (listener.IsListening)
             {
                 HttpListenerContext context;
