@@ -21,7 +21,7 @@ namespace Common
             for (int i = 0; i < fields.Length; i += 2)
             {
                 form.Append(i == 0 ? "" : "&").Append(fields[i]).Append('=')
-                    .Append(Uri.EscapeDataString(Convert.ToString(fields[i + 1], System.Globalization.CultureInfo.InvariantCulture) ?? ""));
+                    .Append(Uri.EscapeDataString(Convert.ToString(fields[i + 1], System.Globalization.CultureInfo.InvariantCulture)));
             }
             byte[] body = Encoding.UTF8.GetBytes(form.ToString());
 
