@@ -16,7 +16,8 @@ namespace Common
         internal object result;
         internal Exception error;
         private bool done;
-        private bool hasCallbacks;
+        private Action callback;
+        private Action<Exception> errback;
         private ManualResetEvent doneEvent = new ManualResetEvent(false);
 
         public void Error(Exception exception)
@@ -44,7 +45,7 @@ namespace Common
                 done = true;
                 result = value;
                 error = exception;
-                deliver = hasCallbacks;
+                deliver = callback != null;
             }
             doneEvent.Set();
             if (deliver)
@@ -56,12 +57,13 @@ namespace Common
         /// <summary>
         /// Whichever comes second, the outcome or the callbacks, delivers.
         /// </summary>
-        protected void SetCallbacks()
+        protected void SetCallbacks(Action callback, Action<Exception> errback)
         {
             bool deliver;
             lock (doneEvent)
             {
-                hasCallbacks = true;
+                this.callback = callback;
+                this.errback = errback;
                 deliver = done;
             }
             if (deliver)
@@ -70,27 +72,7 @@ namespace Common
             }
         }
 
-        protected abstract void Deliver();
-    }
-
-    public class Deferred : AbstractDeferred
-    {
-        private Action callback;
-        private Action<Exception> errback;
-
-        public void Fire()
-        {
-            Complete(null, null);
-        }
-
-        public void AddCallback(Action callback, Action<Exception> errback)
-        {
-            this.callback = callback;
-            this.errback = errback;
-            SetCallbacks();
-        }
-
-        protected override void Deliver()
+        private void Deliver()
         {
             if (error != null)
             {
@@ -103,11 +85,21 @@ namespace Common
         }
     }
 
+    public class Deferred : AbstractDeferred
+    {
+        public void Fire()
+        {
+            Complete(null, null);
+        }
+
+        public void AddCallback(Action callback, Action<Exception> errback)
+        {
+            SetCallbacks(callback, errback);
+        }
+    }
+
     public class Deferred<T> : AbstractDeferred
     {
-        private Action<T> callback;
-        private Action<Exception> errback;
-
         public void Fire(T value)
         {
             Complete(value, null);
@@ -115,21 +107,7 @@ namespace Common
 
         public void AddCallback(Action<T> callback, Action<Exception> errback)
         {
-            this.callback = callback;
-            this.errback = errback;
-            SetCallbacks();
-        }
-
-        protected override void Deliver()
-        {
-            if (error != null)
-            {
-                errback(error);
-            }
-            else
-            {
-                callback((T)result);
-            }
+            SetCallbacks(() => callback((T)result), errback);
         }
     }
 }
