@@ -19,6 +19,10 @@ namespace TaxiTerminal
         private DBHelper dbHelper;        
         private Dictionary<string, string> urls = new Dictionary<string, string>();
         private Dictionary<int, Order> orders = new Dictionary<int, Order>();
+        /// <summary>
+        /// Guards orders and currentOrder, which the feed, the GPS and the pool workers all reach.
+        /// </summary>
+        private object ordersLock = new object();
         private GPSProxy gpsProxy;
         private object deferredsLock = new object();
         /// <summary>
@@ -46,10 +50,13 @@ namespace TaxiTerminal
         /// </summary>
         private void webClient_OrdersAdded(Order[] orders)
         {
-            foreach (Order order in orders)
+            lock (this.ordersLock)
             {
-                dbHelper.InsertOrder(order);
-                this.orders.Add(order.id, order);
+                foreach (Order order in orders)
+                {
+                    dbHelper.InsertOrder(order);
+                    this.orders.Add(order.id, order);
+                }
             }
             if (onOrdersAdded != null)
             {
@@ -58,14 +65,22 @@ namespace TaxiTerminal
         }
 
         /// <summary>
-        /// Removing an id that is not cached is a no-op for the dictionary.
+        /// Removing an id that is not cached is a no-op for the dictionary. A removed current order
+        /// stops being current.
         /// </summary>
         private void webClient_OrdersRemoved(int[] ids)
         {
-            foreach (int orderId in ids)
+            lock (this.ordersLock)
             {
-                dbHelper.DeleteOrder(orderId);
-                this.orders.Remove(orderId);
+                foreach (int orderId in ids)
+                {
+                    dbHelper.DeleteOrder(orderId);
+                    this.orders.Remove(orderId);
+                    if (currentOrder != null && currentOrder.id == orderId)
+                    {
+                        currentOrder = null;
+                    }
+                }
             }
             if (onOrdersRemoved != null)
             {
@@ -85,10 +100,13 @@ namespace TaxiTerminal
         /// </summary>
         private void gpsProxy_DistanceChanged(object sender, DistanceEventArgs e)
         {
-            if (currentOrder != null)
+            lock (this.ordersLock)
             {
-                currentOrder.distance = e.Distance;
-                this.dbHelper.UpdateOrder(currentOrder);                
+                if (currentOrder != null)
+                {
+                    currentOrder.distance = e.Distance;
+                    this.dbHelper.UpdateOrder(currentOrder);                
+                }
             }
             if (onDistanceChanged != null)
             {
@@ -269,22 +287,21 @@ namespace TaxiTerminal
         /// </summary>
         private void OrderStatusChangedHandler(int orderId, int status, int driveUp)
         {
-            if (this.orders.ContainsKey(orderId) == false)
-            {
-                throw new Exception("Вы не можете работать с этим заказом");
-            }
-
             OrderStatus stat = (OrderStatus)status;
-            Order order = this.orders[orderId];
-            // Only the first owned order becomes current. Any change to none clears the current
-            // order, whichever order it is.
-            if (stat == OrderStatus.owner && currentOrder == null)
+            Order order;
+            lock (this.ordersLock)
             {
-                currentOrder = order;
-            } 
-            else if (stat == OrderStatus.none && currentOrder != null)
-            {
-                currentOrder = null;
+                if (this.orders.ContainsKey(orderId) == false)
+                {
+                    throw new Exception("Вы не можете работать с этим заказом");
+                }
+
+                order = this.orders[orderId];
+                // Any change to none clears the current order, whichever order it is.
+                if (stat == OrderStatus.none && currentOrder != null)
+                {
+                    currentOrder = null;
+                }
             }
             OrderStatus oldStatus = order.status;
             // For free to owner, the local status changes only after ChangeOrderStatus returns, so
@@ -305,6 +322,14 @@ namespace TaxiTerminal
             {
                 order.Status = stat;
             }
+            // Only the first owned order becomes current, once the server has taken it.
+            lock (this.ordersLock)
+            {
+                if (stat == OrderStatus.owner && currentOrder == null)
+                {
+                    currentOrder = order;
+                }
+            }
             
             // Measuring starts only on wait to work and stops only on work to none.
             if (oldStatus == OrderStatus.wait && stat == OrderStatus.work)
@@ -323,13 +348,16 @@ namespace TaxiTerminal
 
         private Order GetOrderHandler(int orderId)
         {
-            if (this.orders.ContainsKey(orderId) == false)
+            lock (this.ordersLock)
             {
-                throw new Exception("Вы не можете работать с этим заказом");
+                if (this.orders.ContainsKey(orderId) == false)
+                {
+                    throw new Exception("Вы не можете работать с этим заказом");
+                }
+                // Returns the cached instance itself, so changes by the caller are seen by this
+                // client.
+                return this.orders[orderId];
             }
-            // Returns the cached instance itself, so changes by the caller are seen by this
-            // client.
-            return this.orders[orderId];
         }
 
         /// <summary>
@@ -350,12 +378,17 @@ namespace TaxiTerminal
                     this.logger.Debug("StopMeasuringDistance");
                     this.gpsProxy.StopMeasuringDistance();
                     break;                 
-                // The database is cleared, but the in-memory orders and currentOrder are kept.
+                // The database, the in-memory orders and currentOrder are cleared.
                 case "Logout":
                     this.webClient.Stop();
                     this.webClient.SID = null;
                     this.dbHelper.ClearSession();
                     this.dbHelper.ClearOrders();                    
+                    lock (this.ordersLock)
+                    {
+                        this.orders.Clear();
+                        currentOrder = null;
+                    }
                     break;  
                 case "Close":
                     this.logger.Debug("Closing service");

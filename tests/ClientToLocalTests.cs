@@ -70,12 +70,14 @@ namespace Tests
         {
             LogInAndWaitForOrders();
             Assert.Equal(new[] { 101, 102, 103 }, added.OrderBy(id => id));
+            Wait.Done(client.SetOrderStatus(Wait.Result(client.GetOrder(102)), OrderStatus.Accepted, 5));
 
             dispatch.Edit(data => data.DocumentElement.RemoveChild(data.SelectSingleNode("//order[@id='102']")));
             Wait.Until(() => removed.Contains(102));
             System.Threading.Thread.Sleep(3500);
             Assert.Equal(3, added.Count);
             Assert.Equal(new[] { 102 }, removed);
+            Assert.Null(client.CurrentOrder);
             Assert.Throws<Exception>(() => Wait.Result(client.GetOrder(102)));
         }
 
@@ -103,6 +105,7 @@ namespace Tests
             });
             Exception refusal = Assert.Throws<Exception>(() => Wait.Done(client.SetOrderStatus(Wait.Result(client.GetOrder(101)), OrderStatus.Accepted, 5)));
             Assert.Equal("Заказ принят другим водителем", refusal.Message);
+            Assert.Null(client.CurrentOrder);
         }
 
         [Fact]
@@ -115,6 +118,7 @@ namespace Tests
             Wait.Done(client.SendCommand("Logout"));
             Assert.Equal(0, Count("SELECT COUNT(*) FROM session"));
             Assert.Equal(0, Count("SELECT COUNT(*) FROM orders"));
+            Assert.Throws<Exception>(() => Wait.Result(client.GetOrder(101)));
         }
     }
 }
