@@ -64,7 +64,8 @@ namespace TaxiTerminal
 		private void timer_Tick(object sender, EventArgs e) 
 		{
 			// The process is looked up by name only while none is held. Once found, the same
-			// Process object is reused on every tick until an exception below clears it.
+			// Process object is reused on every tick until it has exited or an exception below
+			// clears it.
 			if (serviceProcess == null)
 			{
 				serviceProcess = Common.ProcessHelper.GetProcessByName("TaxiService.exe");
@@ -95,6 +96,8 @@ namespace TaxiTerminal
 						if (serviceProcess.HasExited == true)
 						{
 							processValueLabel.Text = "Завершен";
+							serviceProcess.Dispose();
+							serviceProcess = null;
 						}	
 						else
 						{	
@@ -113,11 +116,13 @@ namespace TaxiTerminal
 					{
 						// Clearing the field makes the next tick search for the service by name
 						// again.
+						serviceProcess.Dispose();
 						serviceProcess = null;
 						processValueLabel.Text = "Процеcc не найден";
 					}
 					catch (Exception ex)
 					{
+						serviceProcess.Dispose();
 						serviceProcess = null;
 						processValueLabel.Text = "Ошибка";
 						logger.Error("Exception thrown when trying get service process info {0}", ex);

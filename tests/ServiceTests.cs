@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using Common;
+using TaxiTerminal;
 using Xunit;
 
 namespace Tests
@@ -43,6 +45,38 @@ namespace Tests
                     service.Kill();
                 }
                 remoting.Close();
+            }
+        }
+
+        [Fact]
+        public void TheDiagnosticScreenFindsTheServiceStartedAgain()
+        {
+            string path = ProcessHelper.SearchFile(Assembly.GetExecutingAssembly(), "TaxiService.exe", new string[0]);
+            Process service = ProcessHelper.Execute(path);
+            using (MainFormAlt form = new MainFormAlt())
+            {
+                Label label = (Label)typeof(MainFormAlt).GetField("processValueLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Func<string> tick = () =>
+                {
+                    typeof(MainFormAlt).GetMethod("timer_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                    Application.DoEvents();
+                    return label.Text;
+                };
+                form.Show();
+                try
+                {
+                    Wait.Until(() => tick() == "Работает");
+                    service.Kill();
+                    service.WaitForExit();
+                    Assert.Equal("Завершен", tick());
+
+                    service = ProcessHelper.Execute(path);
+                    Wait.Until(() => tick() == "Работает");
+                }
+                finally
+                {
+                    service.Kill();
+                }
             }
         }
 
