@@ -35,7 +35,7 @@ namespace TaxiTerminal
 		 CedevicePowerStateState deviceState,
 		 uint deviceFlags,
 		 string pvSystemState,
-		 ulong stateFlags);
+		 uint stateFlags);
 
 		[DllImport("coredll.dll", SetLastError = true)]
 		public extern static int ReleasePowerRequirement(IntPtr hPowerReq);

@@ -222,12 +222,14 @@ namespace TaxiTerminal
                             serviceProcess.Kill();
                         }
 
+                        serviceProcess.Dispose();
                         serviceProcess = null;
                     }
                 }
                 catch(Exception e)
                 {
                     logger.Debug("Exception thrown getting service process info {0}", e);
+                    serviceProcess.Dispose();
                     serviceProcess = null;
                 }
 
@@ -329,6 +331,8 @@ namespace TaxiTerminal
 
             if (!orderSelected)
             {
+                orderSelected = true;
+
                 Client.GetInstance().GetOrder((int)e.DataRow.Tag)
                 .AddCallback(GetOrderCallback, (Exception exception) =>
                 {

@@ -10,7 +10,7 @@ int PowerPolicyNotify(int message, int data)
 }
 
 /* A non-zero handle to the requirement. */
-void *SetPowerRequirement(const char *device, int state, unsigned int flags, const char *system, unsigned long long stateFlags)
+void *SetPowerRequirement(const char *device, int state, unsigned int flags, const char *system, unsigned int stateFlags)
 {
     return &powerRequirement;
 }
