@@ -194,7 +194,7 @@ namespace TaxiTerminal
                     waitTimeItem.Visible = false;
                     routeTimeItem.Visible = false;
                     //Показываем сумму для обратной связи
-                    summaryItem.Visible = (order.waitPrice == 0 ? false : true);
+                    summaryItem.Visible = order.waitPrice != 0;
                     summaryItem.Text = order.Price.ToString("G") + "р";
                     mainBtn.Text = "В пути";
                     secondBtn.Visible = true;
@@ -424,9 +424,9 @@ namespace TaxiTerminal
                 progressBar.Visible = true;
                 timer.Enabled = true;
 
-                Deferred IDefer = Client.GetInstance().SetOrderStatus(order, newOrderStatus, 0);
+                Deferred deferred = Client.GetInstance().SetOrderStatus(order, newOrderStatus, 0);
 
-                IDefer.AddCallback(delegate()
+                deferred.AddCallback(delegate()
                 {
                     EnableControls();
                     OrderStatusChanged(newOrderStatus);
@@ -484,12 +484,11 @@ namespace TaxiTerminal
         {
             if (status == OrderStatus.Accepted)
             {
-                Client c = Client.GetInstance();
-                c.CurrentOrder = order;
+                Client.GetInstance().CurrentOrder = order;
             }
             else if (status == OrderStatus.Onload)
             {
-                MethodInvoke del = new MethodInvoke(delegate()
+                BeginInvoke(new MethodInvoke(delegate()
                 {
                     waitTimer.Enabled = false;
                     // The route timer runs only for hourly orders without a fixed total, the same
@@ -498,31 +497,24 @@ namespace TaxiTerminal
                     {
                         routeTimer.Enabled = true;
                     }
-                });
-
-                BeginInvoke(del);
+                }));
             }
             else if (status == OrderStatus.Pulledup || status == OrderStatus.Wait)
             {
-                MethodInvoke del = new MethodInvoke(delegate()
+                BeginInvoke(new MethodInvoke(delegate()
                 {
                     waitTimer.Enabled = true;
-                });
-
-                BeginInvoke(del);
+                }));
             }
             else if (status == OrderStatus.Finished || status == OrderStatus.Canceled)
             {
-                MethodInvoke del = new MethodInvoke(delegate()
+                BeginInvoke(new MethodInvoke(delegate()
                 {
                     waitTimer.Enabled = false;
                     routeTimer.Enabled = false;
-                });
+                }));
 
-                BeginInvoke(del);
-
-                Client c = Client.GetInstance();
-                c.CurrentOrder = null;
+                Client.GetInstance().CurrentOrder = null;
             }
 
             // The screen is redrawn after every status change, including those that match no
