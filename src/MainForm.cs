@@ -195,7 +195,7 @@ namespace TaxiTerminal
             }
             else
             {
-                (Client.GetInstance().SendCommand("Logout") as AbstractDeferred).Wait();
+                Client.GetInstance().SendCommand("Logout").Wait();
             }
 
             serviceMonitorThread = new Thread(new ThreadStart(MonitorService));
@@ -240,7 +240,7 @@ namespace TaxiTerminal
                     serviceProcess = ProcessHelper.Execute(pathToService);
                     ((ClientToRemoting)Client.GetInstance()).Remoting.RecreateQueues();
 
-                    (Client.GetInstance().SendCommand("Recover") as AbstractDeferred).Wait();
+                    Client.GetInstance().SendCommand("Recover").Wait();
                 }
 
                 Thread.Sleep(1000);
@@ -270,9 +270,9 @@ namespace TaxiTerminal
             }
             catch { }
 
-            AbstractDeferred def = Client.GetInstance().SendCommand("Close");
+            Deferred def = Client.GetInstance().SendCommand("Close");
             def.Timeout = 1000;
-            ((Deferred)def).AddCallback(
+            def.AddCallback(
                 () =>
                 {
                     BeginInvoke(new MethodInvoke(() =>
