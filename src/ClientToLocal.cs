@@ -401,7 +401,6 @@ namespace TaxiTerminal
         #endregion      
         #region public interface
 
-        // Methods
         public override Deferred<bool> Login(string login, string pass)
         {
             Deferred<bool> deferred = new Deferred<bool>();
@@ -450,11 +449,11 @@ namespace TaxiTerminal
                     WaitCallbackState wcState = (WaitCallbackState)state;
                     Order ord = (Order)wcState.arguments[0];
                     int stat = (int)wcState.arguments[1];
-                    int driveUpId = (int)wcState.arguments[2];
+                    int driveUpMinutes = (int)wcState.arguments[2];
                     Deferred def = (Deferred)wcState.deferred;
                     try
                     {
-                        OrderStatusChangedHandler(ord.id, stat, driveUpId);
+                        OrderStatusChangedHandler(ord.id, stat, driveUpMinutes);
                         this.FireDeferred(def);
                     }
                     catch (Exception exception)
@@ -481,11 +480,11 @@ namespace TaxiTerminal
                 this.getOrderWC = new WaitCallback(delegate(Object state)
                 {
                     WaitCallbackState wcState = (WaitCallbackState)state;
-                    int orderId1 = (int)wcState.arguments[0];
+                    int id = (int)wcState.arguments[0];
                     Deferred<Order> def = (Deferred<Order>)wcState.deferred;
                     try
                     {
-                        Order order = GetOrderHandler(orderId1);
+                        Order order = GetOrderHandler(id);
                         this.FireDeferred<Order>(def, order);
                     }
                     catch (Exception exception)

@@ -78,7 +78,6 @@ namespace TaxiTerminal
         #endregion
 
         #region public methods
-        // Methods
         
         public override Deferred<bool> Login(string login, string pass)
         {
