@@ -175,12 +175,12 @@ namespace TaxiTerminal
 				delegate() 
 				{
 					// A status outside 0–3 leaves the previous text on the label.
-					switch(status) 
+					switch((Common.GPSStatus)status) 
 					{
-						case 0: gpsStatusValueLabel.Text = "Выключено"; break;
-						case 1: gpsStatusValueLabel.Text = "Инициализация"; break;
-						case 2: gpsStatusValueLabel.Text = "Поиск спутников"; break;
-						case 3: gpsStatusValueLabel.Text = "Спутники найдены"; break;
+						case Common.GPSStatus.Off: gpsStatusValueLabel.Text = "Выключено"; break;
+						case Common.GPSStatus.Initializing: gpsStatusValueLabel.Text = "Инициализация"; break;
+						case Common.GPSStatus.Searching: gpsStatusValueLabel.Text = "Поиск спутников"; break;
+						case Common.GPSStatus.Found: gpsStatusValueLabel.Text = "Спутники найдены"; break;
 					}
 				}
 			));
